@@ -289,7 +289,7 @@ private void LoadFromPath(string path)
         }
 
         // Now load the rest of the content
-        _editor.Text = string.Join("\r\n", lines[i..]);
+        _editor.Text = string.Join("\r\n", lines, i, lines.Length - i);
 
         // Colours apply only when a header gave them; a file without headers keeps the current
         // colours.
