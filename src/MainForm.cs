@@ -2,7 +2,7 @@
  * Runs a single-window plain-text editor whose whole state is the editor's text, the current path
  * and a dirty flag. Menu items, shortcuts, drag and drop and the closing event all lead into
  * NewFile, OpenFile, LoadFromPath and SaveFile, which each end by resetting the dirty flag and
- * refreshing the title and status bar. Before New, Open or closing replace the text,
+ * refreshing the title and status bar. Before New, Open, a drop or closing replace the text,
  * ConfirmDiscardIfDirty offers to save and tells the caller whether it may go on. Saved files
  * start with two header lines holding the background and text colours, which loading strips off
  * and applies.
@@ -178,8 +178,9 @@ DragEnter += (_, e) =>
 };
 DragDrop += (_, e) =>
 {
-    // Only the first of several dropped files is opened.
-    if (e.Data?.GetData(DataFormats.FileDrop) is string[] files && files.Length > 0)
+    // Only the first of several dropped files is opened, and only once unsaved changes are dealt
+    // with.
+    if (e.Data?.GetData(DataFormats.FileDrop) is string[] files && files.Length > 0 && ConfirmDiscardIfDirty())
         LoadFromPath(files[0]);
 };
 

@@ -238,6 +238,8 @@ namespace SimplePad.Tests
             editor.Text = "draft";
             Assert.Equal("SimplePad", Answer("Cancel", () => Click(form, "&File", "&New")));
             Assert.Equal("draft", editor.Text);
+            Assert.Equal("SimplePad", Answer("Cancel", () => form.Drop(Write("name.txt", "other"))));
+            Assert.Equal("draft", editor.Text);
             Assert.Equal("SimplePad", Answer("Cancel", () => Click(form, "&File", "E&xit")));
             Assert.False(form.IsDisposed);
             Assert.True(form.Visible);
