@@ -247,7 +247,8 @@ private void LoadFromPath(string path)
 {
     try
     {
-        var lines = File.ReadAllLines(path, new UTF8Encoding(false));
+        // Split by hand, as ReadAllLines would drop a final empty line and so the trailing line break.
+        var lines = File.ReadAllText(path, new UTF8Encoding(false)).Replace("\r\n", "\n").Split('\n', '\r');
 
         Color? bg = null, fg = null;
         // Index of the first content line; for lines #BG: 250,245,230, #FG: 0,0,0 and hello it
