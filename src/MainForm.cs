@@ -127,7 +127,7 @@ formatMenu.DropDownItems.Add(new ToolStripSeparator());
 formatMenu.DropDownItems.Add(colorsMenu);
 
             // Help → About
-            helpMenu.DropDownItems.Add(MakeItem("&About", 0, (_, __) =>
+            helpMenu.DropDownItems.Add(MakeItem("&About", Keys.None, (_, __) =>
                 MessageBox.Show(
                     "SimplePad\nA tiny clean editor.\n\nUTF-8 text files.\n© 2025\nexample-vendor.example\ninfo@example-vendor.example",
                     "About SimplePad",
@@ -203,7 +203,7 @@ DragDrop += (_, e) =>
         private ToolStripMenuItem MakeItem(string text, Keys shortcut, EventHandler onClick)
         {
             var item = new ToolStripMenuItem(text);
-            // The About item passes 0, which equals Keys.None, so it gets no shortcut.
+            // The About item passes Keys.None, so it gets no shortcut.
             if (shortcut != Keys.None) item.ShortcutKeys = shortcut;
             item.Click += onClick;
             return item;
