@@ -145,7 +145,7 @@ formatMenu.DropDownItems.Add(colorsMenu);
             _posLabel = new ToolStripStatusLabel { Text = "Ln 1, Col 1" };
             // Spring makes this label take the remaining width, pushing the length to the right
             // edge.
-            _lenLabel = new ToolStripStatusLabel  { Text = "Len 0", Spring = true, TextAlign = System.Drawing.ContentAlignment.MiddleRight };
+            _lenLabel = new ToolStripStatusLabel  { Text = "Len 0", Spring = true, TextAlign = ContentAlignment.MiddleRight };
             _status.Items.Add(_posLabel);
             _status.Items.Add(_lenLabel);
 
