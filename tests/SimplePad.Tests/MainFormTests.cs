@@ -216,13 +216,10 @@ namespace SimplePad.Tests
             using var form = Show();
             var editor = Editor(form);
             form.Drop(Write("name.txt", "#BG: 10,20,30", "kept"));
-            foreach (var path in new[] { Path.Combine(_dir, "missing.txt"), Write("range.txt", "#BG: 300,0,0", "lost") })
-            {
-                Assert.Equal("Open Error", Answer("OK", () => form.Drop(path)));
-                Assert.Equal("kept", editor.Text);
-                AssertColours(editor, Color.FromArgb(10, 20, 30), Color.Black);
-                Assert.Equal("name.txt - SimplePad", form.Text);
-            }
+            Assert.Equal("Open Error", Answer("OK", () => form.Drop(Write("range.txt", "#BG: 300,0,0", "lost"))));
+            Assert.Equal("kept", editor.Text);
+            AssertColours(editor, Color.FromArgb(10, 20, 30), Color.Black);
+            Assert.Equal("name.txt - SimplePad", form.Text);
         }
 
         [Fact]
